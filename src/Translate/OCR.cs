@@ -6,6 +6,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using Tesseract;
 using Zallelor.Tesseract;
+using ImageFormat = System.Drawing.Imaging.ImageFormat;
 
 namespace Zallelor.Translate
 {
