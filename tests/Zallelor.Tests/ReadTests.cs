@@ -50,6 +50,7 @@ namespace Zallelor.Tests
                 Assert.InRange(infos[1].Rect.Y1, 100, 120);
                 Assert.InRange(infos[0].Rect.X2, 280, 320);
                 Assert.InRange(infos[1].Rect.X2, 230, 270);
+                Assert.Throws<System.ArgumentException>(() => ocr.Bitmap.Width);
             }
         }
 
