@@ -20,18 +20,8 @@ namespace Zallelor.Tests
 
                 drawSet.DrawStringAndDispose(graphics);
 
-                bool left = false, right = false;
-                for (int x = 0; x < 100; x++)
-                {
-                    for (int y = 0; y < 50; y++)
-                    {
-                        bool dark = bitmap.GetPixel(x, y).R < 128;
-                        left |= dark && x < 50;
-                        right |= dark && x >= 50;
-                    }
-                }
-                Assert.False(left);
-                Assert.True(right);
+                Assert.False(TestImages.HasDark(bitmap, 0, 50, 0, 50));
+                Assert.True(TestImages.HasDark(bitmap, 50, 100, 0, 50));
                 Assert.Throws<ArgumentException>(() => graphics.DrawString("Hi", font, Brushes.Black, 0, 0));
                 Assert.Throws<ArgumentException>(() => graphics.FillRectangle(brush, 0, 0, 1, 1));
                 Assert.Equal($"Text:Hi{Environment.NewLine}X:50{Environment.NewLine}Y:5{Environment.NewLine}", drawSet.ToString());

@@ -20,21 +20,6 @@ namespace Zallelor.Tests
             return ocr.GetOCRInfos(ocr.Bitmap);
         }
 
-        static bool HasDark(Bitmap bitmap, int x1, int x2, int y1, int y2)
-        {
-            for (int x = x1; x < x2; x++)
-            {
-                for (int y = y1; y < y2; y++)
-                {
-                    if (bitmap.GetPixel(x, y).R < 128)
-                    {
-                        return true;
-                    }
-                }
-            }
-            return false;
-        }
-
         [Fact]
         public void GetOCRInfosJoinsTheWordsOfEachLineIntoOnePhrase()
         {
@@ -71,8 +56,8 @@ namespace Zallelor.Tests
             {
                 foreach (OCRInfo info in infos)
                 {
-                    Assert.True(HasDark(saved, info.Rect.X1, info.Rect.X1 + 60, info.Rect.Y1, info.Rect.Y2));
-                    Assert.False(HasDark(saved, info.Rect.X1 + 120, info.Rect.X2, info.Rect.Y1, info.Rect.Y2));
+                    Assert.True(TestImages.HasDark(saved, info.Rect.X1, info.Rect.X1 + 60, info.Rect.Y1, info.Rect.Y2));
+                    Assert.False(TestImages.HasDark(saved, info.Rect.X1 + 120, info.Rect.X2, info.Rect.Y1, info.Rect.Y2));
                 }
             }
         }

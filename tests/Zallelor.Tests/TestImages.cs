@@ -6,7 +6,7 @@ using System.IO;
 namespace Zallelor.Tests
 {
     /// <summary>
-    /// Draws test images: words in Arial 28 on a 700 x 200 background, saved as PNG.
+    /// Draws test images (words in Arial 28 on a 700 x 200 background, saved as PNG) and reads them.
     /// </summary>
     static class TestImages
     {
@@ -35,10 +35,26 @@ namespace Zallelor.Tests
 
         public static Guid Format(Stream stream)
         {
+            using (stream)
             using (Image image = Image.FromStream(stream))
             {
                 return image.RawFormat.Guid;
             }
+        }
+
+        public static bool HasDark(Bitmap bitmap, int x1, int x2, int y1, int y2)
+        {
+            for (int x = x1; x < x2; x++)
+            {
+                for (int y = y1; y < y2; y++)
+                {
+                    if (bitmap.GetPixel(x, y).R < 128)
+                    {
+                        return true;
+                    }
+                }
+            }
+            return false;
         }
     }
 }
