@@ -67,8 +67,8 @@ namespace Zallelor.Tesseract
         /// <summary>
         /// Merging assumes info2 lies to the right of info1: the width runs from info1's left edge
         /// to info2's right edge. For example, boxes at X 10..40 and 50..80 give a gap of 10 and a
-        /// width of 30 + 30 + 10 = 70. The result keeps the top-most Y and the taller height,
-        /// averages the confidences, and drops FontAttributes and TranslateText.
+        /// width of 30 + 30 + 10 = 70. The result runs from the top-most Y to the bottom-most
+        /// edge, averages the confidences, and drops FontAttributes and TranslateText.
         /// </summary>
         public static OCRInfo operator+(OCRInfo info1, OCRInfo info2){
             OCRInfo info = new OCRInfo();
@@ -77,7 +77,7 @@ namespace Zallelor.Tesseract
             int Y1 = info1.Rect.Y1 < info2.Rect.Y1 ? info1.Rect.Y1 : info2.Rect.Y1;
             int Space = info2.Rect.X1 - info1.Rect.X2;
             int Width = info1.Rect.Width + info2.Rect.Width + Space;
-            int Height = info1.Rect.Height >= info2.Rect.Height ? info1.Rect.Height : info2.Rect.Height;
+            int Height = (info1.Rect.Y2 >= info2.Rect.Y2 ? info1.Rect.Y2 : info2.Rect.Y2) - Y1;
             info.Rect = new Rect(info1.Rect.X1, Y1, Width, Height);
             info.TextLine = info1.TextLine;
             return info;
