@@ -217,6 +217,7 @@ namespace Zallelor.Translate
                                 }
                                 lastTextLine = textLine;
                             } while (iter.Next(level));
+                            iter.Dispose();
                         }
                     }
                 }
@@ -231,14 +232,14 @@ namespace Zallelor.Translate
 
         /// <summary>
         /// Finds the smallest font, starting at half the box height and rising by 0.1, whose
-        /// measured text height reaches the box height. Each loop step allocates a font, and only
-        /// the last one is disposed.
+        /// measured text height reaches the box height. Each font is disposed once measured.
         /// </summary>
         private (Font, SizeF) GetFontAndSizeF(Rectangle rectangle, string text)
         {
             using (MemoryStream memoryStream = new MemoryStream())
             {
                 memoryStream.Write(this.ImageBytes, 0, this.ImageBytes.Length);
+                memoryStream.Position = 0;
                 using (Image image = Image.FromStream(memoryStream))
                 {
                     using (Graphics graphics = Graphics.FromImage(image))
@@ -257,6 +258,7 @@ namespace Zallelor.Translate
                             {
                                 break;
                             }
+                            font.Dispose();
                             addSize += 0.1F;
                         }
                         // The returned Font is already disposed, so callers may read only values
@@ -428,12 +430,11 @@ namespace Zallelor.Translate
 
 
                     OCRInfo before = null;
-                    // beforeWord is shared across iterations and refreshed only while its TextLine
-                    // differs from the current word's, so it tracks an earlier line used for left
-                    // and right alignment.
+                    // beforeWord becomes the last earlier entry on a different line, used for left
+                    // and right alignment; on the first line it keeps its earlier value.
                     for (int before_i = i - 1; before_i >= 0; before_i--)
                     {
-                        if (beforeWord?.TextLine != words[i].TextLine)
+                        if (words[before_i].TextLine != words[i].TextLine)
                         {
                             beforeWord = words[before_i];
                             break;
@@ -484,8 +485,8 @@ namespace Zallelor.Translate
                     SizeF sizeF = SizeF.Empty;
                     int addFont = 0;
                     // Font size steps up by 1 from half the box height until the measured
-                    // translation is at least the box height minus 1. These fonts are undisposed
-                    // except the final one, which DrawSet disposes.
+                    // translation is at least the box height minus 1. Each font that is too small
+                    // is disposed; DrawSet disposes the final one.
                     while (true)
                     {
                         font = new Font(DefaultFont, OriginalHeight + addFont, FontStyle.Bold);
@@ -494,6 +495,7 @@ namespace Zallelor.Translate
                         {
                             break;
                         }
+                        font.Dispose();
                         addFont++;
                     }
 
