@@ -95,9 +95,9 @@ namespace Zallelor.Translate
                 // builds a new engine on every call.
                 using (var engine = new TesseractEngine(@"./tessdata", "eng", EngineMode.LstmOnly))
                 {
-                    using (var image2 = Pix.LoadFromMemory(bytes))
+                    using (var pix = Pix.LoadFromMemory(bytes))
                     {
-                        using (var page = engine.Process(image2))
+                        using (var page = engine.Process(pix))
                         {
                             var level = PageIteratorLevel.Word;
                             var iter = page.GetIterator();
@@ -166,22 +166,22 @@ namespace Zallelor.Translate
                                     {
 
                                         Font lastFont = GetFont(last.Rectangle, last.OriginalText);
-                                        Font currentfont = GetFont(current.Rectangle, current.OriginalText);
+                                        Font currentFont = GetFont(current.Rectangle, current.OriginalText);
                                         // The gap tolerance comes from the width of "@" at the
                                         // size fitted to whichever of the two boxes gives the
                                         // larger font.
-                                        Rectangle useIndex = lastFont.Size > currentfont.Size ? last.Rectangle : current.Rectangle;
-                                        SizeF sizeF = GetSizeF(useIndex, "@");
+                                        Rectangle largerFontRectangle = lastFont.Size > currentFont.Size ? last.Rectangle : current.Rectangle;
+                                        SizeF sizeF = GetSizeF(largerFontRectangle, "@");
                                         float min_X = sizeF.Width * -1 - 1;
                                         float max_X = sizeF.Width * 1 + 1;
                                         // Overlap minus the gap: positive means the boxes overlap,
                                         // negative means there is a space between them. For
                                         // example, a last word ending at 40 and the next starting
                                         // at 46 gives 40 - 45 = -5.
-                                        int word_x = last.Rect.X2 - (current.Rect.X1 - 1);
+                                        int overlap = last.Rect.X2 - (current.Rect.X1 - 1);
                                         // If the gap is within about one "@" width either way, the
                                         // word joins the previous phrase.
-                                        if (min_X <= word_x && word_x <= max_X)
+                                        if (min_X <= overlap && overlap <= max_X)
                                         {
                                             use_last();
                                         }
@@ -191,8 +191,8 @@ namespace Zallelor.Translate
                                             // half the "@" height, rounded up, and the word's
                                             // confidence is at least 90.
                                             double y = Math.Ceiling(sizeF.Height / 2);
-                                            word_x = Math.Abs(word_x);
-                                            if (y >= word_x)
+                                            overlap = Math.Abs(overlap);
+                                            if (y >= overlap)
                                             {
                                                 if (confidence >= 90)
                                                 {
@@ -348,7 +348,7 @@ namespace Zallelor.Translate
                             {
                                 useY = image.Height - 1;
                             }
-                            var colorValue = bitmap.GetPixel(useX, useY);
+                            var pixelColor = bitmap.GetPixel(useX, useY);
 
                             // Rounds each channel to the nearest 10 so near-identical shades count
                             // as one colour. For example, 247 becomes 250, and anything that would
@@ -365,10 +365,10 @@ namespace Zallelor.Translate
                                 return (int)roundValue;
                             };
 
-                            int A_Value = Convert.ToInt32(colorValue.A);
-                            int R_Value = colorReduction(colorValue.R);
-                            int G_Value = colorReduction(colorValue.G);
-                            int B_Value = colorReduction(colorValue.B);
+                            int A_Value = Convert.ToInt32(pixelColor.A);
+                            int R_Value = colorReduction(pixelColor.R);
+                            int G_Value = colorReduction(pixelColor.G);
+                            int B_Value = colorReduction(pixelColor.B);
 
                             Color key = Color.FromArgb(A_Value, R_Value, G_Value, B_Value);
                             if (colorCount.ContainsKey(key))
@@ -390,24 +390,24 @@ namespace Zallelor.Translate
                     // The text colour is the sampled colour whose packed ARGB integer differs most
                     // from the background. This is a difference of integers, not a per-channel
                     // distance.
-                    int useFontColor = useBrushColor.ToArgb();
-                    int closeValue = 0;
+                    int brushColorValue = useBrushColor.ToArgb();
+                    int maxDistance = 0;
                     KeyValuePair<Color, int> useKeyValue = new KeyValuePair<Color, int>();
 
                     foreach (KeyValuePair<Color, int> currentKeyValue in orderBy)
                     {
                         Color color = currentKeyValue.Key;
                         int colorValue = color.ToArgb();
-                        int dis = useFontColor - colorValue;
-                        if (dis < 0)
+                        int distance = brushColorValue - colorValue;
+                        if (distance < 0)
                         {
-                            dis = dis * -1;
+                            distance = distance * -1;
                         }
 
 
-                        if (closeValue < dis)
+                        if (maxDistance < distance)
                         {
-                            closeValue = dis;
+                            maxDistance = distance;
                             useKeyValue = currentKeyValue;
                         }
                     }
@@ -476,7 +476,7 @@ namespace Zallelor.Translate
                         continue;
                     }
 
-                    int OriginalHeight = current.Rectangle.Height / 2;
+                    int halfHeight = current.Rectangle.Height / 2;
                     var fontColor = colorValueDictionary[i];
                     Brush fontColorBrush = new SolidBrush(fontColor);
 
@@ -489,7 +489,7 @@ namespace Zallelor.Translate
                     // is disposed; DrawSet disposes the final one.
                     while (true)
                     {
-                        font = new Font(DefaultFont, OriginalHeight + addFont, FontStyle.Bold);
+                        font = new Font(DefaultFont, halfHeight + addFont, FontStyle.Bold);
                         sizeF = graphics.MeasureString(translateText, font);
                         if (rectangle.Height <= sizeF.Height + 1)
                         {
@@ -499,8 +499,8 @@ namespace Zallelor.Translate
                         addFont++;
                     }
 
-                    var originText = graphics.MeasureString(current.OriginalText, font);
-                    var translateFont = graphics.MeasureString(current.TranslateText, font);
+                    var originalTextSize = graphics.MeasureString(current.OriginalText, font);
+                    var translateTextSize = graphics.MeasureString(current.TranslateText, font);
                     drawSet.Font = font;
                     drawSet.FontColor = fontColorBrush;
                     drawSet.Text = translateText;
@@ -513,12 +513,12 @@ namespace Zallelor.Translate
                     bool eqBeforeX2 = beforeWord?.Rect.X2 == current?.Rect.X2 || (beforeWord != null && Math.Abs(beforeWord.Rect.X2 - current.Rect.X2) <= allowDiffX);
                     bool eqNextX2 = nextWord?.Rect.X2 == current?.Rect.X2 || (nextWord != null && Math.Abs(nextWord.Rect.X2 - current.Rect.X2) <= allowDiffX);
                     bool eqText = before?.TextLine == current?.TextLine;
-                    int findShowMeIndex = image.Width - current.Rect.X2;
+                    int rightMargin = image.Width - current.Rect.X2;
                     double findLeftPercentage = ((double)current.Rect.X1 / (double)image.Width) * 100;
-                    double findRightPercentage = ((double)findShowMeIndex / (double)image.Width) * 100;
+                    double findRightPercentage = ((double)rightMargin / (double)image.Width) * 100;
                     // When the left and right margins, as percentages of the image width, differ
                     // by at most 6 points, the word is treated as centred on the page.
-                    bool searchIsLeftRghtSameIndex = Math.Abs(findLeftPercentage - findRightPercentage) <= allowDiffX;
+                    bool isCentered = Math.Abs(findLeftPercentage - findRightPercentage) <= allowDiffX;
 
                     // Placement order: align left with the line above, keep the left edge, align
                     // right with the line above, right-align, keep the left edge on a shared line,
@@ -533,23 +533,23 @@ namespace Zallelor.Translate
                     }
                     else if (eqBeforeX2)
                     {
-                        drawSet.X = beforeWord.Rect.X2 - translateFont.Width;
+                        drawSet.X = beforeWord.Rect.X2 - translateTextSize.Width;
                     }
                     else if (eqNextX2)
                     {
-                        drawSet.X = current.Rect.X2 - translateFont.Width;
+                        drawSet.X = current.Rect.X2 - translateTextSize.Width;
                     }
                     else if (eqText)
                     {
                         drawSet.X = current.Rect.X1;
                     }
-                    else if (searchIsLeftRghtSameIndex)
+                    else if (isCentered)
                     {
-                        drawSet.X = (image.Width - translateFont.Width) / 2;
+                        drawSet.X = (image.Width - translateTextSize.Width) / 2;
                     }
                     else
                     {
-                        drawSet.X = current.Rect.X1 + (originText.Width - translateFont.Width) / 2;
+                        drawSet.X = current.Rect.X1 + (originalTextSize.Width - translateTextSize.Width) / 2;
                     }
                     drawSets.Add(drawSet);
                     if (beforeWord == null)
