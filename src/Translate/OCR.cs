@@ -85,8 +85,7 @@ namespace Zallelor.Translate
         {
             using (MemoryStream memoryStream = new MemoryStream())
             {
-                Image image = bitmap;
-                image.Save(memoryStream, ImageFormat.Jpeg);
+                bitmap.Save(memoryStream, ImageFormat.Jpeg);
                 byte[] bytes = memoryStream.ToArray();
 
                 List<OCRInfo> ocrInfos = new List<OCRInfo>();
@@ -126,8 +125,7 @@ namespace Zallelor.Translate
                                     continue;
                                 }
                                 Console.WriteLine(string.Format("{0} : {1}", text, confidence));
-                                var ok = iter.TryGetBoundingBox(level, out var rect);
-                                if (!ok)
+                                if (!iter.TryGetBoundingBox(level, out var rect))
                                 {
                                     // A word with no bounding box ends the whole scan with an
                                     // exception.
@@ -172,8 +170,8 @@ namespace Zallelor.Translate
                                         // larger font.
                                         Rectangle largerFontRectangle = lastFont.Size > currentFont.Size ? last.Rectangle : current.Rectangle;
                                         SizeF sizeF = GetSizeF(largerFontRectangle, "@");
-                                        float min_X = sizeF.Width * -1 - 1;
-                                        float max_X = sizeF.Width * 1 + 1;
+                                        float min_X = -sizeF.Width - 1;
+                                        float max_X = sizeF.Width + 1;
                                         // Overlap minus the gap: positive means the boxes overlap,
                                         // negative means there is a space between them. For
                                         // example, a last word ending at 40 and the next starting
@@ -223,7 +221,7 @@ namespace Zallelor.Translate
                 }
                 // Disposes the bitmap passed in, so the caller must not use it after this call. If
                 // it is this.Bitmap, the instance image is disposed too.
-                image.Dispose();
+                bitmap.Dispose();
                 memoryStream.Dispose();
                 return ocrInfos;
             }
@@ -355,9 +353,7 @@ namespace Zallelor.Translate
                             // pass 255 is clamped.
                             Func<byte, int> colorReduction = (value) =>
                             {
-                                int valueInt32 = Convert.ToInt32(value);
-                                double valueDouble = Convert.ToDouble(valueInt32) / 10;
-                                double roundValue = Math.Round(valueDouble, 0) * 10;
+                                double roundValue = Math.Round(value / 10.0, 0) * 10;
                                 if (roundValue > 255)
                                 {
                                     roundValue = 255;
@@ -365,12 +361,11 @@ namespace Zallelor.Translate
                                 return (int)roundValue;
                             };
 
-                            int A_Value = Convert.ToInt32(pixelColor.A);
                             int R_Value = colorReduction(pixelColor.R);
                             int G_Value = colorReduction(pixelColor.G);
                             int B_Value = colorReduction(pixelColor.B);
 
-                            Color key = Color.FromArgb(A_Value, R_Value, G_Value, B_Value);
+                            Color key = Color.FromArgb(pixelColor.A, R_Value, G_Value, B_Value);
                             if (colorCount.ContainsKey(key))
                             {
                                 colorCount[key]++;
@@ -416,8 +411,7 @@ namespace Zallelor.Translate
                     // for words that got a fill here.
                     colorValueDictionary.Add(i, fontColor);
 
-                    var rectangle = info.Rectangle;
-                    graphics.FillRectangle(brush, rectangle);
+                    graphics.FillRectangle(brush, info.Rectangle);
                     brush.Dispose();
 
                 }
@@ -514,8 +508,8 @@ namespace Zallelor.Translate
                     bool eqNextX2 = nextWord?.Rect.X2 == current?.Rect.X2 || (nextWord != null && Math.Abs(nextWord.Rect.X2 - current.Rect.X2) <= allowDiffX);
                     bool eqText = before?.TextLine == current?.TextLine;
                     int rightMargin = image.Width - current.Rect.X2;
-                    double findLeftPercentage = ((double)current.Rect.X1 / (double)image.Width) * 100;
-                    double findRightPercentage = ((double)rightMargin / (double)image.Width) * 100;
+                    double findLeftPercentage = ((double)current.Rect.X1 / image.Width) * 100;
+                    double findRightPercentage = ((double)rightMargin / image.Width) * 100;
                     // When the left and right margins, as percentages of the image width, differ
                     // by at most 6 points, the word is treated as centred on the page.
                     bool isCentered = Math.Abs(findLeftPercentage - findRightPercentage) <= allowDiffX;
